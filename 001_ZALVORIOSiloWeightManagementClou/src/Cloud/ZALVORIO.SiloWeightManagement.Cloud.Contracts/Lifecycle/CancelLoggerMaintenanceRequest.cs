@@ -1,0 +1,3 @@
+namespace ZALVORIO.SiloWeightManagement.Cloud.Contracts.Lifecycle;
+
+public sealed record CancelLoggerMaintenanceRequest(long ExpectedOwnershipRevision);

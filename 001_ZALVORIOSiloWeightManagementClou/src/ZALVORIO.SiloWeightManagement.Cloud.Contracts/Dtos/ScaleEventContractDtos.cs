@@ -1,0 +1,26 @@
+namespace ZALVORIO.SiloWeightManagement.Cloud.Contracts.Dtos;
+public sealed record ScaleEventUploadV2Request(
+        int ContractVersion,
+        Guid StationUid,
+        Guid? DeviceId,
+        Guid DeploymentUid,
+        long DeploymentGeneration,
+        long DeviceAssignmentGeneration,
+        Guid DeploymentScaleBindingUid,
+        Guid InstallationScaleUid,
+        int LocalScaleId,
+        string ScaleName,
+        string ScaleLocation,
+        string MaterialName,
+        decimal CapacityKg,
+        Guid EventUid,
+        string EventType,
+        DateTime StartedAtUtc,
+        DateTime? EndedAtUtc,
+        decimal? StartWeightKg,
+        decimal? EndWeightKg,
+        decimal? ChangeKg,
+        bool IsDataComplete,
+        string? Details,
+        DateTime CreatedAtUtc
+    );

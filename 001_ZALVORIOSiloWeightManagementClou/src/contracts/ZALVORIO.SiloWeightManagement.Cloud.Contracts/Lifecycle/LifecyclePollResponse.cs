@@ -1,0 +1,2 @@
+namespace ZALVORIO.SiloWeightManagement.Cloud.Contracts.Lifecycle;
+public sealed record LifecyclePollResponse(LifecycleDesiredStep? Step, string? NoWorkReason = null);

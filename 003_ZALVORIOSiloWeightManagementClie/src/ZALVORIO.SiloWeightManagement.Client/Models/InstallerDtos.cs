@@ -1,0 +1,6 @@
+namespace ZALVORIO.SiloWeightManagement.Client.Models;
+
+public sealed record InstallerInfo(
+    int Id,
+    string Name,
+    bool IsActive);
