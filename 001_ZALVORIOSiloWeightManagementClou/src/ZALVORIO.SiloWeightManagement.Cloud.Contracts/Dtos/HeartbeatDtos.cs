@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
+using ZALVORIO.SiloWeightManagement.Configuration.Whitelist;
 
 namespace ZALVORIO.SiloWeightManagement.Cloud.Contracts.Dtos;
 

@@ -48,28 +48,47 @@ public static class StationUpdatePackageVerifier
     public static StationUpdateManifest Verify(string packagePath, string publicKeyBase64, string expectedPlatform)
     {
         using var zip = ZipFile.OpenRead(packagePath);
-        if (zip.Entries.Count > 2500) throw new InvalidDataException("Package contains too many entries.");
-
-        var manifestEntry = zip.GetEntry("manifest.json") ?? throw new InvalidDataException("manifest.json is missing.");
-        var signatureEntry = zip.GetEntry("signature.sig") ?? throw new InvalidDataException("signature.sig is missing.");
-        var manifestBytes = Read(manifestEntry);
-        var signature = Read(signatureEntry);
-        var manifest = JsonSerializer.Deserialize<StationUpdateManifest>(manifestBytes, JsonOptions)
-            ?? throw new InvalidDataException("Invalid manifest.");
+        var (manifest, manifestBytes, signature) = ReadManifest<StationUpdateManifest>(zip);
 
         if (manifest.FormatVersion is < 1 or > 2 || manifest.Product != ProductName)
             throw new InvalidDataException("Package product/format mismatch.");
         if (!manifest.Platform.Equals(expectedPlatform, StringComparison.OrdinalIgnoreCase))
             throw new InvalidDataException("Package platform mismatch.");
 
+        VerifySignature(manifestBytes, signature, Encoding.UTF8.GetString(Convert.FromBase64String(publicKeyBase64)));
+        VerifyPayload(zip, manifest.Files, manifest.PayloadBytes, manifest.PayloadSha256);
+
+        ValidateLiteMetadata(manifest);
+
+        return manifest;
+    }
+
+    internal static (T Manifest, byte[] ManifestBytes, byte[] Signature) ReadManifest<T>(ZipArchive zip)
+    {
+        if (zip.Entries.Count > 2500) throw new InvalidDataException("Package contains too many entries.");
+
+        var manifestEntry = zip.GetEntry("manifest.json") ?? throw new InvalidDataException("manifest.json is missing.");
+        var signatureEntry = zip.GetEntry("signature.sig") ?? throw new InvalidDataException("signature.sig is missing.");
+        var manifestBytes = Read(manifestEntry);
+        var signature = Read(signatureEntry);
+        var manifest = JsonSerializer.Deserialize<T>(manifestBytes, JsonOptions)
+            ?? throw new InvalidDataException("Invalid manifest.");
+        return (manifest, manifestBytes, signature);
+    }
+
+    internal static void VerifySignature(byte[] manifestBytes, byte[] signature, string publicKeyPem)
+    {
         using var rsa = RSA.Create();
-        rsa.ImportFromPem(Encoding.UTF8.GetString(Convert.FromBase64String(publicKeyBase64)));
+        rsa.ImportFromPem(publicKeyPem);
         if (!rsa.VerifyData(manifestBytes, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pss))
             throw new CryptographicException("Invalid update signature.");
+    }
 
+    internal static void VerifyPayload(ZipArchive zip, List<StationUpdatePayloadFile> files, long payloadBytes, string payloadSha256)
+    {
         var expectedEntries = new HashSet<string>(StringComparer.Ordinal) { "manifest.json", "signature.sig" };
         var normalizedPaths = new HashSet<string>(StringComparer.Ordinal);
-        foreach (var file in manifest.Files)
+        foreach (var file in files)
         {
             var normalized = Normalize(file.Path);
             if (!normalizedPaths.Add(normalized)) throw new InvalidDataException("Duplicate payload file: " + normalized);
@@ -77,9 +96,7 @@ public static class StationUpdatePackageVerifier
             expectedEntries.Add(entryName);
             var entry = zip.GetEntry(entryName) ?? throw new InvalidDataException("Missing payload: " + normalized);
             using var stream = entry.Open();
-            var hash = Convert.ToHexString(SHA256.HashData(stream));
-            if (entry.Length != file.Size || !hash.Equals(file.Sha256, StringComparison.OrdinalIgnoreCase))
-                throw new InvalidDataException("Payload verification failed: " + normalized);
+            VerifyFile(stream, entry.Length, file, normalized);
         }
 
         foreach (var entry in zip.Entries.Where(x => !x.FullName.EndsWith('/')))
@@ -87,13 +104,16 @@ public static class StationUpdatePackageVerifier
             var name = entry.FullName.Replace('\\', '/');
             if (!expectedEntries.Contains(name)) throw new InvalidDataException("Unexpected package entry: " + name);
         }
-        if (manifest.Files.Sum(x => x.Size) != manifest.PayloadBytes) throw new InvalidDataException("Payload byte count mismatch.");
-        if (!ComputeAggregateHash(manifest.Files).Equals(manifest.PayloadSha256, StringComparison.OrdinalIgnoreCase))
+        if (files.Sum(x => x.Size) != payloadBytes) throw new InvalidDataException("Payload byte count mismatch.");
+        if (!ComputeAggregateHash(files).Equals(payloadSha256, StringComparison.OrdinalIgnoreCase))
             throw new InvalidDataException("Aggregate payload hash mismatch.");
+    }
 
-        ValidateLiteMetadata(manifest);
-
-        return manifest;
+    internal static void VerifyFile(Stream stream, long length, StationUpdatePayloadFile file, string normalized)
+    {
+        var hash = Convert.ToHexString(SHA256.HashData(stream));
+        if (length != file.Size || !hash.Equals(file.Sha256, StringComparison.OrdinalIgnoreCase))
+            throw new InvalidDataException("Payload verification failed: " + normalized);
     }
 
     private static void ValidateLiteMetadata(StationUpdateManifest manifest)
@@ -137,7 +157,7 @@ public static class StationUpdatePackageVerifier
         return normalized;
     }
 
-    private static string ComputeAggregateHash(IEnumerable<StationUpdatePayloadFile> files)
+    public static string ComputeAggregateHash(IEnumerable<StationUpdatePayloadFile> files)
     {
         var builder = new StringBuilder();
         foreach (var file in files.OrderBy(x => x.Path.Replace('\\', '/'), StringComparer.Ordinal))
