@@ -47,7 +47,8 @@ public sealed class CloudApiClientTests : IAsyncLifetime
         await Refused(HttpStatusCode.Unauthorized, () => client.GetCurrentUserAsync());
         Assert.Equal("INVALID_LOGIN", (await Assert.ThrowsAsync<UnauthorizedAccessException>(() => client.LoginAsync("viewer@zalvorio.example", "wrong"))).Message);
         client.SetAccessToken((await client.LoginAsync("  Viewer@zalvorio.example ", "silo-demo-2")).AccessToken);
-        Assert.Equal(("user-2", "viewer@zalvorio.example"), ((await client.GetCurrentUserAsync()).Id, (await client.GetCurrentUserAsync()).Email));
+        var me = await client.GetCurrentUserAsync();
+        Assert.Equal(("user-2", "viewer@zalvorio.example"), (me.Id, me.Email));
         client.SetAccessToken("forged");
         await Refused(HttpStatusCode.Unauthorized, () => client.GetDashboardAsync());
     }
