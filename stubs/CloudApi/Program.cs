@@ -279,6 +279,8 @@ public static class CloudApiStandIn
             if (!store.Exists(scope, id)) return Results.NotFound();
             if (settings.CriticalLowLevelPercent is < 0 or > 100 || settings.LowLevelWarningPercent is < 0 or > 100)
                 return Results.BadRequest("percent must be within 0-100");
+            if (settings.ApplyToDescendants)
+                foreach (var key in store.AlertSettings.Keys.Where(key => store.IsBelow(key, (scope, id))).ToList()) store.AlertSettings.Remove(key);
             store.AlertSettings[(scope, id)] = settings;
             return Results.NoContent();
         });
@@ -615,10 +617,12 @@ public sealed class Store
         _ => false,
     };
 
-    /// <summary>The explicit setting of the object, else the nearest parent's (silo, unit, plant, customer), else the defaults.</summary>
+    /// <summary>The explicit setting of the object, else the nearest parent's (silo, unit, plant, customer), else the defaults.
+    /// A silo set to use its unit's defaults reads its unit's effective setting.</summary>
     public QuantityAlertSettings QuantityAlerts(string scope, int id)
     {
-        (string Scope, int Id)? at = (scope, id);
+        var unitDefaults = scope == "silos" && AlertSettings.TryGetValue((scope, id), out var own) && own.UseUnitDefaults;
+        (string Scope, int Id)? at = unitDefaults ? Parent(scope, id) : (scope, id);
         var source = "Default";
         var settings = DefaultAlertSettings;
         while (at is { } key)
@@ -632,8 +636,16 @@ public sealed class Store
             at = Parent(key.Scope, key.Id);
         }
         var explicitly = source == "Explicit";
-        return new QuantityAlertSettings(id, explicitly, !explicitly, settings.UseUnitDefaults, settings.LowLevelWarningEnabled, settings.LowLevelWarningPercent,
+        return new QuantityAlertSettings(id, explicitly, !explicitly, unitDefaults || settings.UseUnitDefaults, settings.LowLevelWarningEnabled, settings.LowLevelWarningPercent,
             settings.CriticalLowLevelEnabled, settings.CriticalLowLevelPercent, settings.RepeatReminderEnabled, settings.RepeatReminderIntervalMinutes, source);
+    }
+
+    /// <summary>Whether the object lies below the ancestor (customer, plant, unit, silo).</summary>
+    public bool IsBelow((string Scope, int Id) key, (string Scope, int Id) ancestor)
+    {
+        for (var at = Parent(key.Scope, key.Id); at is { } parent; at = Parent(parent.Scope, parent.Id))
+            if (parent == ancestor) return true;
+        return false;
     }
 
     private (string Scope, int Id)? Parent(string scope, int id) => scope switch

@@ -226,6 +226,17 @@ public sealed class CloudApiClientTests : IAsyncLifetime
         await _client.UpdateQuantityAlertSettingsAsync("customer", 1, new QuantityAlertSettingsRequest(true, 40, true, 20, false, false, 60, false));
         Assert.Equal("Explicit", (await _client.GetQuantityAlertSettingsAsync("customers", 1)).Source);
         Assert.Equal("Inherited:plants", (await _client.GetQuantityAlertSettingsAsync("units", 1)).Source);
+
+        foreach (var (scope, id, percent) in new[] { ("units", 1, 25m), ("units", 3, 25m), ("silos", 1, 50m) })
+            await _client.UpdateQuantityAlertSettingsAsync(scope, id, new QuantityAlertSettingsRequest(true, percent, true, 10, false, false, 60, false));
+        await _client.UpdateQuantityAlertSettingsAsync("silos", 2, new QuantityAlertSettingsRequest(true, 60, true, 10, true, false, 60, false));
+        var unitDefaults = await _client.GetQuantityAlertSettingsAsync("silos", 2);
+        Assert.Equal((false, true, true, "Inherited:units", 25m), (unitDefaults.HasExplicitOverride, unitDefaults.UseParentDefaults, unitDefaults.UseUnitDefaults, unitDefaults.Source, unitDefaults.LowLevelWarningPercent));
+        await _client.UpdateQuantityAlertSettingsAsync("plants", 1, new QuantityAlertSettingsRequest(true, 35, true, 10, false, false, 60, true));
+        foreach (var below in new[] { await _client.GetQuantityAlertSettingsAsync("units", 1), await _client.GetQuantityAlertSettingsAsync("silos", 1) })
+            Assert.Equal((false, true, "Inherited:plants", 35m), (below.HasExplicitOverride, below.UseParentDefaults, below.Source, below.LowLevelWarningPercent));
+        Assert.Equal("Explicit", (await _client.GetQuantityAlertSettingsAsync("units", 3)).Source);
+        Assert.Equal("Explicit", (await _client.GetQuantityAlertSettingsAsync("customers", 1)).Source);
         await Refused(HttpStatusCode.NotFound, () => _client.GetQuantityAlertSettingsAsync("silos", 99));
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => _client.GetQuantityAlertSettingsAsync("region", 1));
     }
