@@ -105,6 +105,22 @@ public sealed class MonitorUpdaterTests : IDisposable
     }
 
     [Fact]
+    public void Rolls_back_when_the_failed_installation_cannot_be_deleted()
+    {
+        var package = Pack("2.0.0", folder => File.WriteAllText(Path.Combine(folder, MainExe), "#!/bin/sh\nchattr +i \"$(dirname \"$0\")/version\"\nexit 3\n"));
+        try
+        {
+            Assert.Equal(20, Run(package));
+            Assert.Equal("1.0.0", InstalledVersion(Install));
+            Assert.True(SpinWait.SpinUntil(() => MonitorPids().Count == 1, TimeSpan.FromSeconds(10)), "the old Monitor was not started again");
+        }
+        finally
+        {
+            Process.Start("chattr", ["-R", "-i", _root])!.WaitForExit();
+        }
+    }
+
+    [Fact]
     public void Refuses_a_foreign_key_another_channel_or_version_and_missing_arguments()
     {
         using var foreign = RSA.Create(2048);

@@ -116,7 +116,7 @@ internal static class Program
 
                 if (oldMoved)
                 {
-                    DeleteDirectoryWithRetry(installDir, TimeSpan.FromSeconds(30));
+                    MoveDirectoryWithRetry(installDir, pending, TimeSpan.FromSeconds(30));
                     Directory.Move(previous, installDir);
                     Log(log, "ROLLBACK", "Previous Monitor installation restored.");
                     await File.WriteAllTextAsync(resultFile, JsonSerializer.Serialize(new
@@ -131,6 +131,14 @@ internal static class Program
                         WorkingDirectory = installDir,
                         UseShellExecute = true
                     });
+                    try
+                    {
+                        DeleteDirectoryWithRetry(pending, TimeSpan.FromSeconds(5));
+                    }
+                    catch
+                    {
+                        // The failed installation is already out of the install folder.
+                    }
                 }
                 else
                 {
@@ -229,6 +237,24 @@ internal static class Program
             try
             {
                 Directory.Delete(path, recursive: true);
+                return;
+            }
+            catch (Exception ex) when ((ex is IOException || ex is UnauthorizedAccessException) && DateTime.UtcNow < deadline)
+            {
+                Thread.Sleep(250);
+            }
+        }
+    }
+
+    private static void MoveDirectoryWithRetry(string source, string destination, TimeSpan timeout)
+    {
+        if (!Directory.Exists(source)) return;
+        var deadline = DateTime.UtcNow + timeout;
+        while (true)
+        {
+            try
+            {
+                Directory.Move(source, destination);
                 return;
             }
             catch (Exception ex) when ((ex is IOException || ex is UnauthorizedAccessException) && DateTime.UtcNow < deadline)
