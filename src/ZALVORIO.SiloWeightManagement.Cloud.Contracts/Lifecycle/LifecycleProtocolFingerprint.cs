@@ -86,8 +86,8 @@ public static class LifecycleProtocolFingerprint
                     ? guid.ToString("D")
                     : value is DateTime date
                         ? Utc(date)!
-                        : value is Enum enumerable
-                            ? enumerable.ToString()
+                        : value is Enum enumValue
+                            ? enumValue.ToString()
                             : value is IFormattable formattable
                                 ? formattable.ToString(null, CultureInfo.InvariantCulture)
                                 : value?.ToString() ?? "";
