@@ -60,21 +60,29 @@ internal static class Program
 
             Log(log, "STAGE", pending);
             Directory.CreateDirectory(pending);
-            MonitorUpdatePackageVerifier.ExtractVerifiedPayload(package, pending, manifest);
-            MonitorUpdatePackageVerifier.Verify(
-                package,
-                MonitorUpdateTrust.PublicKeyPem,
-                channel,
-                expectedVersion);
-            if (!File.Exists(Path.Combine(pending, MainExe)))
+            try
             {
-                throw new FileNotFoundException("Staged Monitor executable is missing.");
-            }
+                MonitorUpdatePackageVerifier.ExtractVerifiedPayload(package, pending, manifest);
+                MonitorUpdatePackageVerifier.Verify(
+                    package,
+                    MonitorUpdateTrust.PublicKeyPem,
+                    channel,
+                    expectedVersion);
+                if (!File.Exists(Path.Combine(pending, MainExe)))
+                {
+                    throw new FileNotFoundException("Staged Monitor executable is missing.");
+                }
 
-            await WaitForExitAsync(parentPid, ExitTimeout);
-            if (IsRunning(parentPid))
+                await WaitForExitAsync(parentPid, ExitTimeout);
+                if (IsRunning(parentPid))
+                {
+                    throw new TimeoutException("Monitor did not close before the update timeout.");
+                }
+            }
+            catch
             {
-                throw new TimeoutException("Monitor did not close before the update timeout.");
+                DeleteDirectoryWithRetry(pending, TimeSpan.FromSeconds(5));
+                throw;
             }
 
             bool oldMoved = false;

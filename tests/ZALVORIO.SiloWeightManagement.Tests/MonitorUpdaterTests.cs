@@ -121,7 +121,7 @@ public sealed class MonitorUpdaterTests : IDisposable
     }
 
     [Fact]
-    public void Refuses_a_foreign_key_another_channel_or_version_and_missing_arguments()
+    public void Refuses_a_foreign_key_another_channel_or_version_missing_arguments_and_a_package_without_the_monitor()
     {
         using var foreign = RSA.Create(2048);
         Assert.Equal(30, Run(Pack("2.0.0", key: foreign)));
@@ -130,6 +130,9 @@ public sealed class MonitorUpdaterTests : IDisposable
         Assert.Equal(30, Run(Pack("2.0.0"), version: "2.0.1"));
         Assert.Equal(30, Run(Pack("2.0.0"), without: "--ready-token"));
         Assert.Contains("[FATAL] System.ArgumentException: Missing --ready-token.", Log);
+        Assert.Equal(30, Run(Pack("2.0.0", folder => File.Delete(Path.Combine(folder, MainExe)))));
+        Assert.Contains("Staged Monitor executable is missing.", Log);
+        Assert.Empty(Directory.GetDirectories(_root, "Monitor.pending-*"));
         Assert.Equal("1.0.0", InstalledVersion(Install));
         Assert.False(Directory.Exists(Install + ".rollback"));
         Assert.Empty(MonitorPids());
